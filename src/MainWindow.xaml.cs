@@ -83,7 +83,7 @@ namespace WpfTimebooking
         private int currentTaskId = 0;
         private DateTime begin = DateTime.MinValue;
         private DateTime end = DateTime.MinValue;
-        private String url = "https://erp.bookingserver.example/erpfrontend/windowsValidate.do";
+        private String url = Properties.Settings.Default.server + "/windowsValidate.do";
         private String username = Properties.Settings.Default.username;
         private String password = Properties.Settings.Default.password;
 
@@ -496,7 +496,7 @@ namespace WpfTimebooking
                 // CookieAwareClient is meant to carry the login session into the upload.
                 var response = client.UploadValues(url, nvc);
 
-                Uri uri = new Uri("https://erp.bookingserver.example/erpfrontend/TimebookingAppServlet");
+                Uri uri = new Uri(Properties.Settings.Default.server + "/TimebookingAppServlet");
 
                 client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
 

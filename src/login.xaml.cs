@@ -11,7 +11,7 @@ namespace WpfTimebooking {
     public partial class Login : MetroWindow {
         
         private string username, password;
-        private string url = "https://erp.example/frontend/windowsValidate.do";
+        private string url = Properties.Settings.Default.server + "/windowsValidate.do";
 
         public Login() {
             InitializeComponent();
@@ -71,7 +71,7 @@ namespace WpfTimebooking {
         }
 
         public static bool IsConnected() {
-            Uri myUri = new Uri("https://erp.example/frontend/windowsValidate.do");
+            Uri myUri = new Uri(Properties.Settings.Default.server + "/windowsValidate.do");
             WebRequest myWebRequest = WebRequest.Create(myUri);
             try {
                 WebResponse myWebResponse = myWebRequest.GetResponse();

@@ -36,5 +36,14 @@ namespace WpfTimebooking.Properties {
                 this["password"] = value;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://erp.bookingserver.example/erpfrontend")]
+        public string server {
+            get {
+                return ((string)(this["server"]));
+            }
+        }
     }
 }
