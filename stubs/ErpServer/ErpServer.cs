@@ -47,6 +47,9 @@ namespace ErpServer {
             listener.Close();
         }
 
+        /// <summary>
+        /// Answers one request at a time on the listener's thread.
+        /// </summary>
         private void Serve() {
             while (listener.IsListening) {
                 HttpListenerContext context;
@@ -85,9 +88,7 @@ namespace ErpServer {
                     return LoginPage;
                 }
                 string session = Guid.NewGuid().ToString("N");
-                lock (sessions) {
-                    sessions[session] = user;
-                }
+                sessions[session] = user;
                 context.Response.AppendHeader("Set-Cookie", SessionCookie + "=" + session + "; Path=/");
                 context.Response.ContentType = "text/xml; charset=utf-8";
                 return new XDeclaration("1.0", "utf-8", null) + "\n"
@@ -96,10 +97,8 @@ namespace ErpServer {
             if (path.EndsWith("/TimebookingAppServlet") && request.HttpMethod == "POST") {
                 Cookie cookie = request.Cookies[SessionCookie];
                 string user;
-                lock (sessions) {
-                    if (cookie == null || !sessions.TryGetValue(cookie.Value, out user)) {
-                        return "not logged in";
-                    }
+                if (cookie == null || !sessions.TryGetValue(cookie.Value, out user)) {
+                    return "not logged in";
                 }
                 List<string> bookings;
                 try {
@@ -107,9 +106,7 @@ namespace ErpServer {
                 } catch (Exception) {
                     return "bad data";
                 }
-                lock (bookingsFile) {
-                    File.AppendAllLines(bookingsFile, bookings);
-                }
+                File.AppendAllLines(bookingsFile, bookings);
                 bookings.ForEach(Console.WriteLine);
                 return "success";
             }
