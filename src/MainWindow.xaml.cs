@@ -85,7 +85,7 @@ namespace WpfTimebooking
         private DateTime end = DateTime.MinValue;
         private String url = Properties.Settings.Default.server + "/windowsValidate.do";
         private String username = Properties.Settings.Default.username;
-        private String password = Properties.Settings.Default.password;
+        private String password = Properties.Settings.Unprotect(Properties.Settings.Default.password);
 
         public MainWindow()
         {
@@ -136,6 +136,9 @@ namespace WpfTimebooking
 
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            // Start was clicked again while the stopped worker still slept: run it for the new start.
+            if (isStarted)
+                worker.RunWorkerAsync();
         }
 
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -145,12 +148,11 @@ namespace WpfTimebooking
             // updating for up to one more second after Stop.
             while (!worker.CancellationPending)
             {
-                // Elapsed time since startTime; only the hours, minutes and seconds parts are
-                // kept, so whole days drop out. After 25h 3m 4s the label shows 01:03:04.
+                // Elapsed time since startTime. After 25h 3m 4s the label shows 1.01:03:04.
                 TimeSpan diff = DateTime.Now - startTime;
                 // Rebuilding the TimeSpan from its parts drops the milliseconds, so ToString gives
                 // "hh:mm:ss" with no fraction.
-                diff = new TimeSpan(diff.Hours, diff.Minutes, diff.Seconds);
+                diff = new TimeSpan(diff.Days, diff.Hours, diff.Minutes, diff.Seconds);
                 // ProgressChanged runs on the UI thread, which is what lets worker_ProgressChanged
                 // set lblCounter directly.
                 worker.ReportProgress(1, diff);
@@ -186,7 +188,10 @@ namespace WpfTimebooking
         private void VPAWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (MessageBox.Show("Do you want to close this Application?", "Confirmation", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
+                trayIcon.Dispose();
                 System.Windows.Application.Current.Shutdown();
+            }
             else
                 e.Cancel = true;
         }
@@ -315,7 +320,12 @@ namespace WpfTimebooking
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
-            LoadFromXML();
+            if (LoadFromXML())
+            {
+                LoadProjectCombobox();
+                LoadTaskCombobox();
+            }
+            checkProjectsAndTasks();
         }
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
@@ -346,9 +356,10 @@ namespace WpfTimebooking
                 lblIndicatorProject.Content = cbProjects.Text;
                 lblSelect.Visibility = Visibility.Hidden;
                 
-                // RunWorkerAsync throws if the worker is still busy; a quick Stop then Start
-                // within the one-second sleep can hit this.
-                worker.RunWorkerAsync();
+                // After a quick Stop then Start the worker may still be busy in its one-second
+                // sleep; worker_RunWorkerCompleted then runs it again.
+                if (!worker.IsBusy)
+                    worker.RunWorkerAsync();
 
             }
             else if (isStarted)

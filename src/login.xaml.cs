@@ -16,13 +16,13 @@ namespace WpfTimebooking {
         public Login() {
             InitializeComponent();
             txtUsername.Text = Properties.Settings.Default.username;
-            txtPassword.Password = Properties.Settings.Default.password;
+            txtPassword.Password = Properties.Settings.Unprotect(Properties.Settings.Default.password);
         }
 
         private void btnLogin_Click(object sender, RoutedEventArgs e) {
             if (connectToMivavel()) {
                 Properties.Settings.Default.username = txtUsername.Text;
-                Properties.Settings.Default.password = txtPassword.Password;
+                Properties.Settings.Default.password = Properties.Settings.Protect(txtPassword.Password);
                 Properties.Settings.Default.Save();
                 MainWindow mainwindow = new MainWindow();
                 this.Hide();

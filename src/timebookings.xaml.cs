@@ -34,7 +34,7 @@ namespace WpfTimebooking {
 
             public void getWorkedTime() {
                 TimeSpan elpasedTime = Endtime - Starttime;
-                WorkedTime = new TimeSpan(elpasedTime.Hours, elpasedTime.Minutes, elpasedTime.Seconds);
+                WorkedTime = new TimeSpan(elpasedTime.Days, elpasedTime.Hours, elpasedTime.Minutes, elpasedTime.Seconds);
             }
         }
 
