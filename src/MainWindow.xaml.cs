@@ -505,7 +505,7 @@ namespace WpfTimebooking
                 nvc.Add("UserTO.userPassword", password);
                 // The login reply is not checked; only the upload reply decides success.
                 // CookieAwareClient is meant to carry the login session into the upload.
-                var response = client.UploadValues(url, nvc);
+                client.UploadValues(url, nvc);
 
                 Uri uri = new Uri(Properties.Settings.Default.server + "/TimebookingAppServlet");
 
